@@ -30,8 +30,7 @@ namespace Pdfcore.Src.Protocol.Convert
                 input.cmd = (KCommandType)Enum.Parse(typeof(KCommandType), param.Value<string>("cmd"));
                 input.source_path = param.Value<string>("source_path");
                 input.target_path = param.Value<string>("target_path");
-                // A missing offsetNo makes Value<int> throw, so parsing fails rather than
-                // defaulting to 0.
+                // A missing offsetNo reads as 0 (Value<int> of a missing key is 0).
                 input.offsetNo = param.Value<int>("offsetNo");
                 JArray pages_Jarr = param.Value<Newtonsoft.Json.Linq.JArray>("pages");
                 // A missing "pages" key leaves the list empty, which later means all pages.
