@@ -12,7 +12,7 @@ namespace Pdfcore.Tests
     {
         private readonly string m_strFolder = Directory.CreateTempSubdirectory().FullName;
 
-        // Calls Abort() on the first progress line it is given.
+        // Calls Abort() on the first progress line after the start, once a page is done.
         private class KAbortingWriter : StringWriter
         {
             public KDispatcher dispatcher;
@@ -20,7 +20,7 @@ namespace Pdfcore.Tests
             public override void WriteLine(string value)
             {
                 base.WriteLine(value);
-                if (value.Contains("progress") && dispatcher != null)
+                if (value.Contains("progress") && !value.Contains("\"progress\":0,") && dispatcher != null)
                 {
                     dispatcher.Abort();
                     dispatcher = null;
@@ -106,9 +106,11 @@ namespace Pdfcore.Tests
             string strMissing = Path.Combine(m_strFolder, "missing.docx");
             KDispatcher dispatcher = new KDispatcher();
             KAbortingWriter writer = new KAbortingWriter { dispatcher = dispatcher };
-            List<JObject> results = Results(Run(Task(strMissing, m_strFolder, "[]") + "\n" + Task(strMissing, m_strFolder, "[]"),
-                writer, dispatcher));
+            List<JObject> lines = Run(Task(WriteTwoPageDocument(), m_strFolder, "[]") + "\n" + Task(strMissing, m_strFolder, "[]"),
+                writer, dispatcher);
+            List<JObject> results = Results(lines);
 
+            Assert.DoesNotContain(lines, line => (int?)line["task_id"] == 1 && (int?)line["progress"] == 100);
             Assert.False((bool)results[0]["result"]);
             Assert.Equal("task aborted", (string)results[0]["error"]);
             Assert.NotEqual("task aborted", (string)results[1]["error"]);

@@ -97,10 +97,10 @@ namespace Pdfcore.Src.Convert.Word
                     pdfDoc.Dispose();
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is OperationCanceledException))
             {
-                // Any failure in loading or rendering the whole document ends as false with the
-                // message in strError; progress still reaches 100.
+                // Any failure but an abort in loading or rendering the whole document ends as false
+                // with the message in strError; progress still reaches 100.
                 KLog.WriteLog("Word to PDF to image convert failed: " + e.Message);
                 strError = e.Message;
                 bConvertRet = false;
@@ -215,7 +215,7 @@ namespace Pdfcore.Src.Convert.Word
                     CheckAbort();
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is OperationCanceledException))
             {
                 strError = e.Message;
                 bConvertRet = false;
