@@ -26,13 +26,12 @@ namespace Pdfcore.Src.Protocol.Convert
             {
                 KWordToImageInput input = new KWordToImageInput();
 
-                JObject param = json;
-                input.cmd = (KCommandType)Enum.Parse(typeof(KCommandType), param.Value<string>("cmd"));
-                input.source_path = param.Value<string>("source_path");
-                input.target_path = param.Value<string>("target_path");
+                input.cmd = (KCommandType)Enum.Parse(typeof(KCommandType), json.Value<string>("cmd"));
+                input.source_path = json.Value<string>("source_path");
+                input.target_path = json.Value<string>("target_path");
                 // A missing offsetNo reads as 0 (Value<int> of a missing key is 0).
-                input.offsetNo = param.Value<int>("offsetNo");
-                JArray pages_Jarr = param.Value<Newtonsoft.Json.Linq.JArray>("pages");
+                input.offsetNo = json.Value<int>("offsetNo");
+                JArray pages_Jarr = json.Value<JArray>("pages");
                 // A missing "pages" key leaves the list empty, which later means all pages.
                 if (pages_Jarr != null)
                 {
